@@ -6,10 +6,10 @@ class Agent(http.server.BaseHTTPRequestHandler):
     def do_POST(self):
         route = self.path[len("/api/support/agent/"):]
         body = self.rfile.read(int(self.headers.get("Content-Length", 0)))
-        with open(sys.argv[2]) as f:
-            tokens = [line.strip() for line in f if line.strip()]
         if not self.path.startswith("/api/support/agent/") or route not in ("heartbeat", "monitor", "frame"):
             return self.answer(404, {"error": "Not found"})
+        with open(sys.argv[2]) as f:
+            tokens = [line.strip() for line in f if line.strip()]
         if self.headers.get("Authorization", "").partition("Bearer ")[2] not in tokens:
             return self.answer(403, {"error": "Access revoked"})
         print(route, f"{len(body)} bytes" if route == "frame" else body.decode(), flush=True)
